@@ -172,7 +172,7 @@ namespace App
                 KeyValuePair<string, string>[] icpf_brasil = subject.Where(m => m.Key == "OID.2.16.76.1.3.1" || m.Value.StartsWith("OID.2.16.76.1.3.1") || m.Value.ToUpper().StartsWith("O=ICP-BRASIL") || m.Value.ToUpper().StartsWith("CERTISIGN CERTIFICADORA DIGITAL") || m.Value.ToUpper().StartsWith("AC CERTISIGN") || m.Value.ToUpper().StartsWith("AC FENACOR") || m.Value.ToUpper().StartsWith("AC SERASA") || m.Value.ToUpper().StartsWith("VALID") || System.Text.RegularExpressions.Regex.IsMatch(m.Value, @"(^[a]{2}[a]{1}[a|d|e|f|i|j|r|c|v]{1}[a]{1}[\w]{0,}$)")).ToArray();
                 this.Type = icpf_brasil.Where(m => m.Value.ToUpper().Contains("C=") || m.Value.ToUpper().Contains("OU=") || m.Key == "OID.2.5.4.6").FirstOrDefault().Value;
                 this.Municipality = subject.Where(m => m.Key == "L").FirstOrDefault().Value;
-                this.StateCode = subject.Where(m => m.Key == "ST").FirstOrDefault().Value;
+                this.StateCode = subject.Where(m => m.Key == "S").FirstOrDefault().Value;
                 switch (this.StateCode)
                 {
                     case "AM": this.StateCode = "AMAZONAS"; break;
@@ -352,7 +352,7 @@ namespace App
                     // Split the aray
                     string[] seps = { "\r\n" };
                     string[] sepsEmail = { "\t", " " };
-                    var arr = formatted.Split(seps).Where(m_str => m_str != "").ToArray();
+                    var arr = formatted.Split(seps, StringSplitOptions.None).Where(m_str => m_str != "").ToArray();
 
                     var dict = new Dictionary<string, string>();
 

@@ -7,6 +7,9 @@ using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.XPath;
+using RequestContext = System.Net.HttpListenerContext;
+using RequestData = System.Net.HttpListenerRequest;
+using ResponseData = System.Net.HttpListenerResponse;
 namespace App
 {
 public class FileRequestArgs : EventArgs

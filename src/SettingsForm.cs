@@ -49,52 +49,61 @@ namespace App {
 				// These are separate checks. The radio buttons share one container, so at most one
 				// is checked.
 				if (firstModeRadioButton.Checked) {
-					SyncService.Preferences.UserOptions.ProxyMode = Numbers.GetConstant(11947);
+					SyncService.Preferences.Proxy.ProxyMode = Numbers.GetConstant(11947);
 				}
 				if (secondModeRadioButton.Checked) {
-					SyncService.Preferences.UserOptions.ProxyMode = Numbers.GetConstant(11951);
+					SyncService.Preferences.Proxy.ProxyMode = Numbers.GetConstant(11951);
 				}
 				if (thirdModeRadioButton.Checked) {
-					SyncService.Preferences.UserOptions.ProxyMode = Numbers.GetConstant(11955);
+					SyncService.Preferences.Proxy.ProxyMode = Numbers.GetConstant(11955);
 				}
-				SyncService.Preferences.UserOptions.ProxyHost = proxyHostTextBox.Text;
-				SyncService.Preferences.UserOptions.ProxyPort = System.Convert.ToInt32(Utilities.DigitsOnly(proxyPortTextBox.Text));
-				SyncService.Preferences.UserOptions.ProxyUser = proxyUserTextBox.Text;
-				SyncService.Preferences.UserOptions.ProxyPassword = proxyPasswordTextBox.Text;
-				SyncService.Preferences.GeneralOption = optionCheckBox.Checked;
-				SyncService.Preferences.HiddenOption = hiddenOptionCheckBox.Checked;
+				SyncService.Preferences.Proxy.ProxyHost = proxyHostTextBox.Text;
+				SyncService.Preferences.Proxy.ProxyPort = System.Convert.ToInt32(Utilities.DigitsOnly(proxyPortTextBox.Text));
+				SyncService.Preferences.Proxy.ProxyUser = proxyUserTextBox.Text;
+				SyncService.Preferences.Proxy.ProxyPassword = proxyPasswordTextBox.Text;
+				SyncService.Preferences.DisableTls12 = optionCheckBox.Checked;
+				SyncService.Preferences.Tls12 = hiddenOptionCheckBox.Checked;
 				// Save before reloading so the reload reads the new values.
-				SyncService.Preferences.Save();
+				SyncService.Preferences.Save2();
 				AppHost.ConfigStore.Reload();
 				Close();
 			}
 		}
 		private void SettingsForm_Load(object sender, System.EventArgs e){
-			proxyHostTextBox.Text = SyncService.Preferences.UserOptions.ProxyHost;
+			proxyHostTextBox.Text = SyncService.Preferences.Proxy.ProxyHost;
 			// A stored port at or below this bound leaves the field blank rather than showing it.
-			if (SyncService.Preferences.UserOptions.ProxyPort > Numbers.GetConstant(11959)) {
-				proxyPortTextBox.Text = System.Convert.ToString(SyncService.Preferences.UserOptions.ProxyPort);
+			if (SyncService.Preferences.Proxy.ProxyPort > Numbers.GetConstant(11959)) {
+				proxyPortTextBox.Text = System.Convert.ToString(SyncService.Preferences.Proxy.ProxyPort);
 			}else{
 				proxyPortTextBox.Text = "";
 			}
-			proxyUserTextBox.Text = SyncService.Preferences.UserOptions.ProxyUser;
-			proxyPasswordTextBox.Text = SyncService.Preferences.UserOptions.ProxyPassword;
+			proxyUserTextBox.Text = SyncService.Preferences.Proxy.ProxyUser;
+			proxyPasswordTextBox.Text = SyncService.Preferences.Proxy.ProxyPassword;
 			// If the stored mode matches none of these, the designer's default selection stays.
-			if (SyncService.Preferences.UserOptions.ProxyMode == (0)) {
+			if (SyncService.Preferences.Proxy.ProxyMode == (0)) {
 				firstModeRadioButton.Checked = Numbers.GetConstant(11963) != (0);
 			}
-			if (SyncService.Preferences.UserOptions.ProxyMode == Numbers.GetConstant(11967)) {
+			if (SyncService.Preferences.Proxy.ProxyMode == Numbers.GetConstant(11967)) {
 				secondModeRadioButton.Checked = Numbers.GetConstant(11971) != (0);
 			}
-			if (SyncService.Preferences.UserOptions.ProxyMode == Numbers.GetConstant(11975)) {
+			if (SyncService.Preferences.Proxy.ProxyMode == Numbers.GetConstant(11975)) {
 				thirdModeRadioButton.Checked = Numbers.GetConstant(11979) != (0);
 			}
 			// Run the mode handler directly. CheckedChanged does not fire when the loaded mode
 			// equals the designer default, so without this the dependent state would not match the
 			// loaded mode.
 			ProxyMode_CheckedChanged(sender, e);
-			optionCheckBox.Checked = SyncService.Preferences.GeneralOption;
-			hiddenOptionCheckBox.Checked = SyncService.Preferences.HiddenOption;
+			optionCheckBox.Checked = SyncService.Preferences.DisableTls12;
+			hiddenOptionCheckBox.Checked = SyncService.Preferences.Tls12;
+		}
+		/// <summary>
+		/// The host, port, user and password apply only to the manual proxy.
+		/// </summary>
+		private void ProxyMode_CheckedChanged(object sender, System.EventArgs e){
+			proxyHostTextBox.Enabled = thirdModeRadioButton.Checked;
+			proxyPortTextBox.Enabled = thirdModeRadioButton.Checked;
+			proxyUserTextBox.Enabled = thirdModeRadioButton.Checked;
+			proxyPasswordTextBox.Enabled = thirdModeRadioButton.Checked;
 		}
 		/// <summary>
 		/// Control characters such as backspace pass through. Pasted text is not filtered here,
