@@ -35,7 +35,17 @@ namespace NHttp
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
-                    new Thread(delegate () { Serve(client); }) { IsBackground = true }.Start();
+                    new Thread(delegate ()
+                    {
+                        try
+                        {
+                            Serve(client);
+                        }
+                        catch (Exception)
+                        {
+                            // A malformed request or a dropped connection ends only that connection.
+                        }
+                    }) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
         }
