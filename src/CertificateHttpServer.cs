@@ -33,9 +33,9 @@ namespace App
             {
                 string sNum = KeepDigits(serialnumber);
                 if (sNum.Length == 11)
-                    return string.Format("{0:d3}.{1:d3}.{2:d3}-{3:d2}", Convert.ToInt64(sNum));
+                    return string.Format(@"{0:000\.000\.000\-00}", Convert.ToInt64(sNum));
                 else if (sNum.Length == 14)
-                    return string.Format("{0:d2}.{1:d3}.{2:d3}/{3:d4}-{4:d2}", Convert.ToInt64(sNum));
+                    return string.Format(@"{0:00\.000\.000\/0000\-00}", Convert.ToInt64(sNum));
                 return sNum;
             }
 
@@ -218,34 +218,34 @@ namespace App
                         this.IdentityCard = oid.Substring(30, 15); // RG
                         this.IdentityIssuerState = oid.Substring(45);     // Órgão emissor e UF do RG
                     }
-                    if (arr_sujeito.ContainsKey(@"2.16.76.1.3.2"))
+                    if (arr_sujeito.ContainsKey(@"2.16.76.1.3.4"))
                     {
-                        var oid = arr_sujeito[@"2.16.76.1.3.2"].Substring(8);
+                        var oid = arr_sujeito[@"2.16.76.1.3.4"].Substring(8);
                         this.BirthDate = oid.Substring(0, 8);  // Data de nascimento
                         this.Cpf = oid.Substring(8, 11);  // CPF
                         this.SocialIdentificationNumber = oid.Substring(19, 11); // NIS
                         this.IdentityCard = oid.Substring(30, 15); // RG
                         this.IdentityIssuerState = oid.Substring(45);     // Órgão emissor e UF do RG
                     }
+                    if (arr_sujeito.ContainsKey(@"2.16.76.1.3.2"))
+                    {
+                        this.Responsible = arr_sujeito[@"2.16.76.1.3.2"];
+                    }
                     if (arr_sujeito.ContainsKey(@"2.16.76.1.3.3"))
                     {
-                        this.Responsible = arr_sujeito[@"2.16.76.1.3.3"];
-                    }
-                    if (arr_sujeito.ContainsKey(@"2.16.76.1.3.4"))
-                    {
-                        this.Cnpj = arr_sujeito[@"2.16.76.1.3.4"];
+                        this.Cnpj = arr_sujeito[@"2.16.76.1.3.3"];
                     }
                     if (arr_sujeito.ContainsKey(@"2.16.76.1.3.6"))
                     {
                         this.SpecificRegistryNumber = arr_sujeito[@"2.16.76.1.3.6"];
                     }
+                    if (arr_sujeito.ContainsKey(@"2.16.76.1.3.7"))
+                    {
+                        this.SpecificRegistryNumber = arr_sujeito[@"2.16.76.1.3.7"];
+                    }
                     if (arr_sujeito.ContainsKey(@"2.16.76.1.3.5"))
                     {
-                        this.SpecificRegistryNumber = arr_sujeito[@"2.16.76.1.3.5"];
-                    }
-                    if (arr_sujeito.ContainsKey(@"2.16.76.1.3.8"))
-                    {
-                        var oid = arr_sujeito[@"2.16.76.1.3.8"];
+                        var oid = arr_sujeito[@"2.16.76.1.3.5"];
                         this.VoterRegistration = oid.Substring(0, 12);  // Título de eleitor
                         this.VoterZone = oid.Substring(12, 4);   // Zona
                         this.VoterSection = oid.Substring(16, 4);   // Seção
@@ -577,6 +577,7 @@ namespace App
                     {
                     }
                 }
+                response.Status = "500";
                 this.WriteText(response, "Falha ao processar imagem: " + ex.Message);
             }
         }

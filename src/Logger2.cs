@@ -21,8 +21,11 @@ namespace App
             request.Reference = reference;
             request.Category = category;
             request.Exception = exception;
-            // LogEntries is a plain List shared by every caller; Add is not synchronized here.
-            LogEntries.Add(String.Format(EmbeddedStrings.ReadString(29277), DateTime.Now, request.Category));
+            // LogEntries is a plain List shared by every caller, so Add runs under its lock.
+            lock (LogEntries)
+            {
+                LogEntries.Add(String.Format(EmbeddedStrings.ReadString(29277), DateTime.Now, request.Category));
+            }
             Thread senderThread = new Thread(request.SendToServer)
             {
                 IsBackground = Numbers.GetConstant(10803) != 0

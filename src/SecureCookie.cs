@@ -97,7 +97,7 @@ namespace App
             string m = Parameters[EmbeddedStrings.ReadString(16568)];
             if (m != null)
             {
-                if (m.Split(new char[] { ' ' }).Any(n => n.Trim().ToLower() == EmbeddedStrings.ReadString(16941)))
+                if (m.Split(new char[] { ',', ' ' }).Any(n => n.Trim().ToLower() == EmbeddedStrings.ReadString(16941)))
                 {
                     Parameters[EmbeddedStrings.ReadString(16568)] = EmbeddedStrings.ReadString(16941);
                     Parameters[EmbeddedStrings.ReadString(16950)] = CookieStateBase.CreateClientNonce();

@@ -58,7 +58,7 @@ namespace App {
 					SyncService.Preferences.Proxy.ProxyMode = Numbers.GetConstant(11955);
 				}
 				SyncService.Preferences.Proxy.ProxyHost = proxyHostTextBox.Text;
-				SyncService.Preferences.Proxy.ProxyPort = System.Convert.ToInt32(Utilities.DigitsOnly(proxyPortTextBox.Text));
+				SyncService.Preferences.Proxy.ProxyPort = int.TryParse(Utilities.DigitsOnly(proxyPortTextBox.Text), out int port) ? port : 0;
 				SyncService.Preferences.Proxy.ProxyUser = proxyUserTextBox.Text;
 				SyncService.Preferences.Proxy.ProxyPassword = proxyPasswordTextBox.Text;
 				SyncService.Preferences.DisableTls12 = optionCheckBox.Checked;
