@@ -1,23 +1,21 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml.XPath;
-using RequestContext = System.Net.HttpListenerContext;
-using RequestData = System.Net.HttpListenerRequest;
-using ResponseData = System.Net.HttpListenerResponse;
 namespace App
 {
 public class FileRequestArgs : EventArgs
 {
-private RequestContext _context;
+private HttpListenerContext _context;
 
 private string _basePath;
-internal FileRequestArgs(RequestContext context, string basePath)
+internal FileRequestArgs(HttpListenerContext context, string basePath)
     : base()
 {
 	_context=context;
@@ -25,12 +23,12 @@ internal FileRequestArgs(RequestContext context, string basePath)
 
 }
 
-public RequestData Request
+public HttpListenerRequest Request
 {
 	get { return _context.Request; }
 }
 
-public ResponseData Response
+public HttpListenerResponse Response
 {
 	get { return _context.Response; }
 }
