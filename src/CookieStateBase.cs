@@ -6,24 +6,18 @@ using System.Text.RegularExpressions;
 
 namespace App
 {
-    internal enum AccessFlags
-    {
-        Basic,
-        Digest
-    }
-
     /// <summary>
     /// The scheme and parameters of a Basic or Digest credential.
     /// </summary>
     internal abstract class CookieStateBase
     {
-        protected CookieStateBase(AccessFlags flags, NameValueCollection parameters)
+        protected CookieStateBase(AuthenticationSchemes flags, NameValueCollection parameters)
         {
             Flags = flags;
             Parameters = parameters;
         }
 
-        public AccessFlags Flags { get; private set; }
+        public AuthenticationSchemes Flags { get; private set; }
 
         public NameValueCollection Parameters { get; private set; }
 
@@ -72,19 +66,8 @@ namespace App
 
     internal class TicketContext
     {
-        public AccessFlags Flags;
+        public AuthenticationSchemes Flags;
 
         public NameValueCollection Parameters;
-    }
-
-    /// <summary>
-    /// A Basic identity with its password.
-    /// </summary>
-    internal class CredentialIdentity : HttpListenerBasicIdentity
-    {
-        internal CredentialIdentity(string name, string password)
-            : base(name, password)
-        {
-        }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text;
@@ -11,13 +12,13 @@ namespace App
     {
         private uint requestCounter = 0;
 
-        private SecureCookie(AccessFlags m, NameValueCollection n)
+        private SecureCookie(AuthenticationSchemes m, NameValueCollection n)
             : base(m, n)
         {
         }
 
         internal SecureCookie(TicketData m)
-            : this(AccessFlags.Basic, new NameValueCollection(), m, 0)
+            : this(AuthenticationSchemes.Basic, new NameValueCollection(), m, 0)
         {
         }
 
@@ -26,14 +27,14 @@ namespace App
         {
         }
 
-        internal SecureCookie(AccessFlags m, NameValueCollection n, TicketData o, uint p)
+        internal SecureCookie(AuthenticationSchemes m, NameValueCollection n, TicketData o, uint p)
             : base(m, n)
         {
             Parameters[EmbeddedStrings.ReadString(12058)] = o.UserName;
             Parameters[EmbeddedStrings.ReadString(12075)] = o.Password;
             Parameters[EmbeddedStrings.ReadString(16968)] = o.Address;
             requestCounter = p;
-            if (m == AccessFlags.Digest)
+            if (m == AuthenticationSchemes.Digest)
             {
                 ApplySignature();
             }
@@ -150,9 +151,9 @@ namespace App
                 }
                 string o = n[0].ToLower();
                 return o == EmbeddedStrings.ReadString(16615)
-                    ? new SecureCookie(AccessFlags.Basic, DecodeTicketPayload(n[2]))
+                    ? new SecureCookie(AuthenticationSchemes.Basic, DecodeTicketPayload(n[2]))
                     : o == EmbeddedStrings.ReadString(16626)
-                        ? new SecureCookie(AccessFlags.Digest, CookieStateBase.ParseParameters(n[1]))
+                        ? new SecureCookie(AuthenticationSchemes.Digest, CookieStateBase.ParseParameters(n[1]))
                         : null;
             }
             catch { }
@@ -211,10 +212,10 @@ namespace App
 
         public IIdentity GetIdentity()
         {
-            AccessFlags m = Flags;
-            return m == AccessFlags.Basic
-                ? new CredentialIdentity(Parameters[EmbeddedStrings.ReadString(12058)], Parameters[EmbeddedStrings.ReadString(12075)])
-                : m == AccessFlags.Digest
+            AuthenticationSchemes m = Flags;
+            return m == AuthenticationSchemes.Basic
+                ? new HttpListenerBasicIdentity(Parameters[EmbeddedStrings.ReadString(12058)], Parameters[EmbeddedStrings.ReadString(12075)])
+                : m == AuthenticationSchemes.Digest
                     ? new NameValueIdentity(Parameters)
                     : null;
         }
