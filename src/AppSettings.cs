@@ -104,8 +104,8 @@ namespace App
                 // Serializes this whole object, including the encrypted byte arrays, under the
                 // JsonProperty names.
                 string json = JsonConvert.SerializeObject(this);
-                Sentinel28.Invoke(Sentinel56.Invoke(), json);
-                Sentinel56.Invoke().Save();
+                AppHost.ConfigStore.Text = json;
+                AppHost.ConfigStore.Save();
             }
             finally
             {
@@ -116,7 +116,7 @@ namespace App
         public static AppSettings Load()
         {
             // Null and empty both fall through to fresh defaults rather than failing.
-            string json = Sentinel65.Invoke(Sentinel56.Invoke());
+            string json = AppHost.ConfigStore.Text;
             if (json != null)
             {
                 if (json != "")

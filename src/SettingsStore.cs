@@ -20,37 +20,4 @@ namespace App
     {
         public static readonly SettingsStore ConfigStore = new SettingsStore();
     }
-
-    /// <summary>
-    /// Returns the settings store.
-    /// </summary>
-    internal static class Sentinel56
-    {
-        internal static SettingsStore Invoke()
-        {
-            return AppHost.ConfigStore;
-        }
-    }
-
-    /// <summary>
-    /// Sets the store's text.
-    /// </summary>
-    internal static class Sentinel28
-    {
-        internal static void Invoke(SettingsStore store, string text)
-        {
-            store.Text = text;
-        }
-    }
-
-    /// <summary>
-    /// Reads the store's text back.
-    /// </summary>
-    internal static class Sentinel65
-    {
-        internal static string Invoke(SettingsStore store)
-        {
-            return store.Text;
-        }
-    }
 }
