@@ -95,7 +95,7 @@ namespace App
         /// Lock object is a string; only callers reaching the same instance share the lock, which
         /// serializes concurrent saves.
         /// </summary>
-        public void Save2()
+        public void Save()
         {
             string lockName = EmbeddedStrings.ReadString(29308);
             System.Threading.Monitor.Enter(lockName);

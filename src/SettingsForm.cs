@@ -64,7 +64,7 @@ namespace App {
 				SyncService.Preferences.DisableTls12 = optionCheckBox.Checked;
 				SyncService.Preferences.Tls12 = hiddenOptionCheckBox.Checked;
 				// Save before reloading so the reload reads the new values.
-				SyncService.Preferences.Save2();
+				SyncService.Preferences.Save();
 				AppHost.ConfigStore.Reload();
 				Close();
 			}
