@@ -3,8 +3,8 @@ using Newtonsoft.Json;
 namespace App
 {
     /// <summary>
-    /// Payload serialized to JSON by Logger2 and posted to the remote service; Newtonsoft emits
-    /// these lowercase property names as the JSON keys.
+    /// Payload serialized to JSON by ErrorReporter and posted to the remote service; Newtonsoft
+    /// emits these lowercase property names as the JSON keys.
     /// </summary>
     public class CertificateInfo
     {

@@ -68,7 +68,7 @@ namespace App
                             }
                             catch (Exception e)
                             {
-                                Logger2.Log(EmbeddedStrings.ReadString(42105), e, "", "", "");
+                                ErrorReporter.Log(EmbeddedStrings.ReadString(42105), e, "", "", "");
                             }
                             finally
                             {
@@ -86,7 +86,7 @@ namespace App
                     }
                     catch (Exception x)
                     {
-                        Logger2.Log(EmbeddedStrings.ReadString(42158), x, "", "", "");
+                        ErrorReporter.Log(EmbeddedStrings.ReadString(42158), x, "", "", "");
                     }
                     finally
                     {

@@ -19,8 +19,8 @@ namespace App
     public static class StatusHelper
     {
         /// <summary>
-        /// The last status count message; Logger2 reads the company's document number from its
-        /// digits.
+        /// The last status count message; ErrorReporter reads the company's document number from
+        /// its digits.
         /// </summary>
         public static string CountMessage = "";
     }

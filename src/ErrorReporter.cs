@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace App
 {
-    public class Logger2
+    public class ErrorReporter
     {
         public static List<string> LogEntries = new List<string>();
 
