@@ -8,8 +8,8 @@ namespace App
     internal class AccessEntry
     {
         string name;
-        Flags2 flags;
-        internal AccessEntry(string m, Flags2 n)
+        AccessEntryFlags flags;
+        internal AccessEntry(string m, AccessEntryFlags n)
         {
             name = m;
             flags = n;
@@ -40,7 +40,7 @@ namespace App
         {
             get { return name; }
         }
-        public Flags2 Flags
+        public AccessEntryFlags Flags
         {
             get { return flags; }
         }

@@ -6,7 +6,7 @@ namespace App
     /// Header rule flags; their bits come from the hidden constant table, so none is named here.
     /// </summary>
     [Flags]
-    internal enum Flags2
+    internal enum AccessEntryFlags
     {
     }
 }
