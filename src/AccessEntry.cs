@@ -9,10 +9,10 @@ namespace App
     {
         string name;
         AccessEntryFlags flags;
-        internal AccessEntry(string m, AccessEntryFlags n)
+        internal AccessEntry(string name, AccessEntryFlags flags)
         {
-            name = m;
-            flags = n;
+            this.name = name;
+            this.flags = flags;
     
         }
         
@@ -48,17 +48,17 @@ namespace App
         /// One mask picks which flag pair applies; the argument then chooses between the plain and
         /// alternate flag of that pair.
         /// </summary>
-        public bool CanWrite(bool m)
+        public bool CanWrite(bool alternate)
         {
             if (((int) flags & IntConstants.GetConstant(6987)) != IntConstants.GetConstant(6991))
             {
-                if (!m)
+                if (!alternate)
                 {
                     return PrimaryFlag;
                 }
                 return PrimaryFlagAlt;
             }
-            if (!m)
+            if (!alternate)
             {
                 return SecondaryFlag;
             }
@@ -68,13 +68,13 @@ namespace App
         /// When the selecting mask does not match, the result is a fixed constant regardless of the
         /// argument.
         /// </summary>
-        public bool CanDelete(bool m)
+        public bool CanDelete(bool alternate)
         {
             if (((int) flags & IntConstants.GetConstant(6995)) != IntConstants.GetConstant(6999))
             {
                 return IntConstants.GetConstant(7003) != 0;
             }
-            if (!m)
+            if (!alternate)
             {
                 return SecondaryFlag;
             }
