@@ -7,24 +7,24 @@ namespace App
         private byte[] buffer;
         private int position = 0;
 
-        public ByteBufferReader(byte[] m) { buffer = m; }
+        public ByteBufferReader(byte[] buffer) { this.buffer = buffer; }
 
         public int Remaining { get { return buffer.Length - position; } }
 
-        public int ReadInto(byte[] m, int n, int o)
+        public int ReadInto(byte[] target, int offset, int count)
         {
-            int p = buffer.Length - position;
-            if (p == 0)
+            int remaining = buffer.Length - position;
+            if (remaining == 0)
             {
-                return p;
+                return remaining;
             }
-            if (o > p)
+            if (count > remaining)
             {
-                o = p;
+                count = remaining;
             }
-            Buffer.BlockCopy(buffer, position, m, n, o);
-            position += o;
-            return o;
+            Buffer.BlockCopy(buffer, position, target, offset, count);
+            position += count;
+            return count;
         }
     }
 }
