@@ -11,69 +11,66 @@ namespace App
     /// </summary>
     public class NameValueIdentity : GenericIdentity
     {
-        NameValueCollection own;
+        NameValueCollection parameters;
         /// <summary>
         /// The collection is kept by reference, so later changes to it show through every property.
         /// </summary>
-        internal NameValueIdentity(NameValueCollection m)
-            : base(m[EmbeddedStrings.ReadString(12058)], EmbeddedStrings.ReadString(20622))
+        internal NameValueIdentity(NameValueCollection parameters)
+            : base(parameters[EmbeddedStrings.ReadString(12058)], EmbeddedStrings.ReadString(20622))
         {
-            own = m;
+            this.parameters = parameters;
         }
         
-        public string Claim1
+        public string Algorithm
         {
-            get { return own[EmbeddedStrings.ReadString(16525)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16525)]; }
         }
-        public string Claim2
+        public string ClientNonce
         {
-            get { return own[EmbeddedStrings.ReadString(16950)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16950)]; }
         }
-        public string Claim3
+        public string CounterText
         {
-            get { return own[EmbeddedStrings.ReadString(16963)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16963)]; }
         }
-        public string Claim4
+        public string Nonce
         {
-            get { return own[EmbeddedStrings.ReadString(16544)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16544)]; }
         }
-        public string Claim5
+        public string Opaque
         {
-            get { return own[EmbeddedStrings.ReadString(16555)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16555)]; }
         }
-        public string Claim6
+        public string Qop
         {
-            get { return own[EmbeddedStrings.ReadString(16568)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16568)]; }
         }
-        public string Claim7
+        public string Realm
         {
-            get { return own[EmbeddedStrings.ReadString(16575)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16575)]; }
         }
         public string Signature
         {
-            get { return own[EmbeddedStrings.ReadString(2930)]; }
+            get { return parameters[EmbeddedStrings.ReadString(2930)]; }
         }
-        public string Claim8
+        public string Address
         {
-            get { return own[EmbeddedStrings.ReadString(16968)]; }
+            get { return parameters[EmbeddedStrings.ReadString(16968)]; }
         }
         /// <summary>
         /// Recomputes the signature over a copy of the stored values with four entries replaced by
         /// the given ones, and compares it with the stored signature using ordinal string equality.
         /// </summary>
-        internal bool MatchesClaims(string m, string n, string o, string p)
+        internal bool MatchesSignature(string password, string realm, string method, string entity)
         {
             // Copying first keeps the overrides from altering the stored collection.
-            string y = SecureCookie.BuildSignedValue(new NameValueCollection(own)
+            string signature = SecureCookie.BuildSignedValue(new NameValueCollection(parameters)
                 {
-                    [EmbeddedStrings.ReadString(12075)] = m, [EmbeddedStrings.ReadString(16575)] = n, [EmbeddedStrings.ReadString(17011)] = o, [EmbeddedStrings.ReadString(17058)] = p
+                    [EmbeddedStrings.ReadString(12075)] = password, [EmbeddedStrings.ReadString(16575)] = realm, [EmbeddedStrings.ReadString(17011)] = method, [EmbeddedStrings.ReadString(17058)] = entity
                 });
-            string q = y;
             
             // A null stored signature never equals a built value, so the result is then false.
-            bool ret = own[EmbeddedStrings.ReadString(2930)] == q;
-            
-            return ret;
+            return parameters[EmbeddedStrings.ReadString(2930)] == signature;
         }
     }
 }
