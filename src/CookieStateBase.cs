@@ -11,13 +11,13 @@ namespace App
     /// </summary>
     internal abstract class CookieStateBase
     {
-        protected CookieStateBase(AuthenticationSchemes flags, NameValueCollection parameters)
+        protected CookieStateBase(AuthenticationSchemes scheme, NameValueCollection parameters)
         {
-            Flags = flags;
+            Scheme = scheme;
             Parameters = parameters;
         }
 
-        public AuthenticationSchemes Flags { get; private set; }
+        public AuthenticationSchemes Scheme { get; private set; }
 
         public NameValueCollection Parameters { get; private set; }
 
@@ -66,7 +66,7 @@ namespace App
 
     internal class TicketContext
     {
-        public AuthenticationSchemes Flags;
+        public AuthenticationSchemes Scheme;
 
         public NameValueCollection Parameters;
     }

@@ -12,29 +12,29 @@ namespace App
     {
         private uint requestCounter = 0;
 
-        private SecureCookie(AuthenticationSchemes m, NameValueCollection n)
-            : base(m, n)
+        private SecureCookie(AuthenticationSchemes scheme, NameValueCollection parameters)
+            : base(scheme, parameters)
         {
         }
 
-        internal SecureCookie(TicketData m)
-            : this(AuthenticationSchemes.Basic, new NameValueCollection(), m, 0)
+        internal SecureCookie(TicketData ticket)
+            : this(AuthenticationSchemes.Basic, new NameValueCollection(), ticket, 0)
         {
         }
 
-        internal SecureCookie(TicketContext m, TicketData n, uint o)
-            : this(m.Flags, m.Parameters, n, o)
+        internal SecureCookie(TicketContext context, TicketData ticket, uint counter)
+            : this(context.Scheme, context.Parameters, ticket, counter)
         {
         }
 
-        internal SecureCookie(AuthenticationSchemes m, NameValueCollection n, TicketData o, uint p)
-            : base(m, n)
+        internal SecureCookie(AuthenticationSchemes scheme, NameValueCollection parameters, TicketData ticket, uint counter)
+            : base(scheme, parameters)
         {
-            Parameters[EmbeddedStrings.ReadString(12058)] = o.UserName;
-            Parameters[EmbeddedStrings.ReadString(12075)] = o.Password;
-            Parameters[EmbeddedStrings.ReadString(16968)] = o.Address;
-            requestCounter = p;
-            if (m == AuthenticationSchemes.Digest)
+            Parameters[EmbeddedStrings.ReadString(12058)] = ticket.UserName;
+            Parameters[EmbeddedStrings.ReadString(12075)] = ticket.Password;
+            Parameters[EmbeddedStrings.ReadString(16968)] = ticket.Address;
+            requestCounter = counter;
+            if (scheme == AuthenticationSchemes.Digest)
             {
                 ApplySignature();
             }
@@ -61,44 +61,44 @@ namespace App
 
         public string UserName { get { return Parameters[EmbeddedStrings.ReadString(12058)]; } }
 
-        private static string BuildPrimaryPart(string m, string n, string o)
+        private static string BuildPrimaryPart(string userName, string password, string realm)
         {
-            return string.Format(EmbeddedStrings.ReadString(16975), m, o, n);
+            return string.Format(EmbeddedStrings.ReadString(16975), userName, realm, password);
         }
 
-        private static string BuildPrimaryPart(string m, string n, string o, string p, string q)
+        private static string BuildPrimaryPart(string userName, string password, string realm, string nonce, string clientNonce)
         {
-            return string.Format(EmbeddedStrings.ReadString(16975), HashHex(BuildPrimaryPart(m, n, o)), p, q);
+            return string.Format(EmbeddedStrings.ReadString(16975), HashHex(BuildPrimaryPart(userName, password, realm)), nonce, clientNonce);
         }
 
-        private static string BuildSecondaryPart(string m, string n)
+        private static string BuildSecondaryPart(string method, string address)
         {
-            return string.Format(EmbeddedStrings.ReadString(3528), m, n);
+            return string.Format(EmbeddedStrings.ReadString(3528), method, address);
         }
 
-        private static string BuildSecondaryPart(string m, string n, string o)
+        private static string BuildSecondaryPart(string method, string address, string entity)
         {
-            return string.Format(EmbeddedStrings.ReadString(16975), m, n, HashHex(o));
+            return string.Format(EmbeddedStrings.ReadString(16975), method, address, HashHex(entity));
         }
 
-        private static string HashHex(string m)
+        private static string HashHex(string text)
         {
-            byte[] n = Encoding.UTF8.GetBytes(m);
-            byte[] u = MD5.Create().ComputeHash(n);
-            StringBuilder o = new StringBuilder(32);
-            foreach (var p in u)
+            byte[] bytes = Encoding.UTF8.GetBytes(text);
+            byte[] hash = MD5.Create().ComputeHash(bytes);
+            StringBuilder hex = new StringBuilder(32);
+            foreach (var b in hash)
             {
-                o.Append(p.ToString(EmbeddedStrings.ReadString(16586)));
+                hex.Append(b.ToString(EmbeddedStrings.ReadString(16586)));
             }
-            return o.ToString();
+            return hex.ToString();
         }
 
         private void ApplySignature()
         {
-            string m = Parameters[EmbeddedStrings.ReadString(16568)];
-            if (m != null)
+            string qop = Parameters[EmbeddedStrings.ReadString(16568)];
+            if (qop != null)
             {
-                if (m.Split(new char[] { ',', ' ' }).Any(n => n.Trim().ToLower() == EmbeddedStrings.ReadString(16941)))
+                if (qop.Split(new char[] { ',', ' ' }).Any(value => value.Trim().ToLower() == EmbeddedStrings.ReadString(16941)))
                 {
                     Parameters[EmbeddedStrings.ReadString(16568)] = EmbeddedStrings.ReadString(16941);
                     Parameters[EmbeddedStrings.ReadString(16950)] = CookieStateBase.CreateClientNonce();
@@ -113,109 +113,107 @@ namespace App
             Parameters[EmbeddedStrings.ReadString(2930)] = BuildSignedValue(Parameters);
         }
 
-        internal static string BuildSignedValue(NameValueCollection m)
+        internal static string BuildSignedValue(NameValueCollection parameters)
         {
-            string n = m[EmbeddedStrings.ReadString(12058)];
-            string o = m[EmbeddedStrings.ReadString(12075)];
-            string p = m[EmbeddedStrings.ReadString(16575)];
-            string q = m[EmbeddedStrings.ReadString(16544)];
-            string r = m[EmbeddedStrings.ReadString(16968)];
-            string s = m[EmbeddedStrings.ReadString(16525)];
-            string t = m[EmbeddedStrings.ReadString(16568)];
-            string u = m[EmbeddedStrings.ReadString(16950)];
-            string v = m[EmbeddedStrings.ReadString(16963)];
-            string w = m[EmbeddedStrings.ReadString(17011)];
-            string bc = (s == null || s.ToLower() != EmbeddedStrings.ReadString(17024))
-                ? BuildPrimaryPart(n, o, p)
-                : BuildPrimaryPart(n, o, p, q, u);
-            string bl = t != null && t.ToLower() == EmbeddedStrings.ReadString(17041)
-                ? BuildSecondaryPart(w, r, m[EmbeddedStrings.ReadString(17058)])
-                : BuildSecondaryPart(w, r);
-            string x = bl;
-            string y = HashHex(bc);
-            string bu = t == null
-                ? string.Format(EmbeddedStrings.ReadString(3528), q, HashHex(x))
-                : string.Format(EmbeddedStrings.ReadString(17071), q, v, u, t, HashHex(x));
-            string z = bu;
-            return HashHex(string.Format(EmbeddedStrings.ReadString(3528), y, z));
+            string userName = parameters[EmbeddedStrings.ReadString(12058)];
+            string password = parameters[EmbeddedStrings.ReadString(12075)];
+            string realm = parameters[EmbeddedStrings.ReadString(16575)];
+            string nonce = parameters[EmbeddedStrings.ReadString(16544)];
+            string address = parameters[EmbeddedStrings.ReadString(16968)];
+            string algorithm = parameters[EmbeddedStrings.ReadString(16525)];
+            string qop = parameters[EmbeddedStrings.ReadString(16568)];
+            string clientNonce = parameters[EmbeddedStrings.ReadString(16950)];
+            string counter = parameters[EmbeddedStrings.ReadString(16963)];
+            string method = parameters[EmbeddedStrings.ReadString(17011)];
+            string primary = (algorithm == null || algorithm.ToLower() != EmbeddedStrings.ReadString(17024))
+                ? BuildPrimaryPart(userName, password, realm)
+                : BuildPrimaryPart(userName, password, realm, nonce, clientNonce);
+            string secondary = qop != null && qop.ToLower() == EmbeddedStrings.ReadString(17041)
+                ? BuildSecondaryPart(method, address, parameters[EmbeddedStrings.ReadString(17058)])
+                : BuildSecondaryPart(method, address);
+            string primaryHash = HashHex(primary);
+            string rest = qop == null
+                ? string.Format(EmbeddedStrings.ReadString(3528), nonce, HashHex(secondary))
+                : string.Format(EmbeddedStrings.ReadString(17071), nonce, counter, clientNonce, qop, HashHex(secondary));
+            return HashHex(string.Format(EmbeddedStrings.ReadString(3528), primaryHash, rest));
         }
 
-        internal static SecureCookie Parse(string m)
+        internal static SecureCookie Parse(string text)
         {
             try
             {
-                string[] n = m.Split(new char[] { '|' }, 3);
-                if (n.Length != 3)
+                string[] parts = text.Split(new char[] { '|' }, 3);
+                if (parts.Length != 3)
                 {
                     return null;
                 }
-                string o = n[0].ToLower();
-                return o == EmbeddedStrings.ReadString(16615)
-                    ? new SecureCookie(AuthenticationSchemes.Basic, DecodeTicketPayload(n[2]))
-                    : o == EmbeddedStrings.ReadString(16626)
-                        ? new SecureCookie(AuthenticationSchemes.Digest, CookieStateBase.ParseParameters(n[1]))
+                string scheme = parts[0].ToLower();
+                return scheme == EmbeddedStrings.ReadString(16615)
+                    ? new SecureCookie(AuthenticationSchemes.Basic, DecodeTicketPayload(parts[2]))
+                    : scheme == EmbeddedStrings.ReadString(16626)
+                        ? new SecureCookie(AuthenticationSchemes.Digest, CookieStateBase.ParseParameters(parts[1]))
                         : null;
             }
             catch { }
             return null;
         }
 
-        internal static NameValueCollection DecodeTicketPayload(string m)
+        internal static NameValueCollection DecodeTicketPayload(string payload)
         {
-            string n = Encoding.Default.GetString(Convert.FromBase64String(m));
-            int o = n.IndexOf('|');
-            string p = n.Substring(0, o);
-            string q = o < n.Length - 1 ? n.Substring(o + 1) : string.Empty;
-            o = p.IndexOf(' ');
-            if (o > 0)
+            string text = Encoding.Default.GetString(Convert.FromBase64String(payload));
+            int index = text.IndexOf('|');
+            string userName = text.Substring(0, index);
+            string password = index < text.Length - 1 ? text.Substring(index + 1) : string.Empty;
+            index = userName.IndexOf(' ');
+            if (index > 0)
             {
-                p = p.Substring(o + 1);
+                userName = userName.Substring(index + 1);
             }
             return new NameValueCollection
                 {
-                    { EmbeddedStrings.ReadString(12058), p },
-                    { EmbeddedStrings.ReadString(12075), q },
+                    { EmbeddedStrings.ReadString(12058), userName },
+                    { EmbeddedStrings.ReadString(12075), password },
                 };
         }
 
         internal override string ToEncodedString()
         {
-            string m = string.Format(EmbeddedStrings.ReadString(3528), Parameters[EmbeddedStrings.ReadString(12058)], Parameters[EmbeddedStrings.ReadString(12075)]);
-            string n = Convert.ToBase64String(Encoding.UTF8.GetBytes(m));
-            return EmbeddedStrings.ReadString(17110) + n;
+            string credentials = string.Format(EmbeddedStrings.ReadString(3528), Parameters[EmbeddedStrings.ReadString(12058)], Parameters[EmbeddedStrings.ReadString(12075)]);
+            string encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials));
+            return EmbeddedStrings.ReadString(17110) + encoded;
         }
 
         internal override string BuildCookieHeader()
         {
-            StringBuilder m = new StringBuilder(512);
-            m.AppendFormat(EmbeddedStrings.ReadString(17123),
+            StringBuilder header = new StringBuilder(512);
+            header.AppendFormat(EmbeddedStrings.ReadString(17123),
                 Parameters[EmbeddedStrings.ReadString(12058)], Parameters[EmbeddedStrings.ReadString(16575)],
                 Parameters[EmbeddedStrings.ReadString(16544)], Parameters[EmbeddedStrings.ReadString(16968)],
                 Parameters[EmbeddedStrings.ReadString(2930)]);
-            string n = Parameters[EmbeddedStrings.ReadString(16555)];
-            if (n != null)
+            string opaque = Parameters[EmbeddedStrings.ReadString(16555)];
+            if (opaque != null)
             {
-                m.AppendFormat(EmbeddedStrings.ReadString(16828), n);
+                header.AppendFormat(EmbeddedStrings.ReadString(16828), opaque);
             }
-            string o = Parameters[EmbeddedStrings.ReadString(16525)];
-            if (o != null)
+            string algorithm = Parameters[EmbeddedStrings.ReadString(16525)];
+            if (algorithm != null)
             {
-                m.AppendFormat(EmbeddedStrings.ReadString(16880), o);
+                header.AppendFormat(EmbeddedStrings.ReadString(16880), algorithm);
             }
-            string p = Parameters[EmbeddedStrings.ReadString(16568)];
-            if (p != null)
+            string qop = Parameters[EmbeddedStrings.ReadString(16568)];
+            if (qop != null)
             {
-                m.AppendFormat(EmbeddedStrings.ReadString(17273), p, Parameters[EmbeddedStrings.ReadString(16950)], Parameters[EmbeddedStrings.ReadString(16963)]);
+                header.AppendFormat(EmbeddedStrings.ReadString(17273), qop, Parameters[EmbeddedStrings.ReadString(16950)], Parameters[EmbeddedStrings.ReadString(16963)]);
             }
-            return m.ToString();
+            return header.ToString();
         }
 
         public IIdentity GetIdentity()
         {
-            AuthenticationSchemes m = Flags;
-            return m == AuthenticationSchemes.Basic
+            AuthenticationSchemes scheme = Scheme;
+            return scheme == AuthenticationSchemes.Basic
                 ? new HttpListenerBasicIdentity(Parameters[EmbeddedStrings.ReadString(12058)], Parameters[EmbeddedStrings.ReadString(12075)])
-                : m == AuthenticationSchemes.Digest
+                : scheme == AuthenticationSchemes.Digest
                     ? new NameValueIdentity(Parameters)
                     : null;
         }
