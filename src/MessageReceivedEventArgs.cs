@@ -29,7 +29,7 @@ namespace App
         internal MessageReceivedEventArgs(RenmeTraConexao.Opcode frameOpcode, byte[] payload)
         {
             // Payloads longer than this limit are rejected before any state is set.
-            if ((ulong)payload.LongLength > LazyDataSegment.Checksum)
+            if ((ulong)payload.LongLength > LazyDataSegment.MaxLength)
             {
                 throw new GuardException((ErrorCode)Numbers.GetConstant(1628));
             }

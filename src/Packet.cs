@@ -26,7 +26,7 @@ namespace RenmeTraConexao
         /// <summary>
         /// The largest payload length accepted.
         /// </summary>
-        public const ulong Checksum = long.MaxValue;
+        public const ulong MaxLength = long.MaxValue;
 
         public byte[] Data;
     }
