@@ -7,7 +7,7 @@ namespace App
     /// <summary>
     /// Log levels; their values come from the hidden constant table, so none is named here.
     /// </summary>
-    public enum Stage
+    public enum LogLevel
     {
     }
 
@@ -17,11 +17,11 @@ namespace App
     public class LogRecord
     {
         private readonly DateTime time = DateTime.Now;
-        private readonly Stage level;
+        private readonly LogLevel level;
         private readonly StackFrame frame;
         private readonly string message;
 
-        public LogRecord(Stage level, StackFrame frame, string message)
+        public LogRecord(LogLevel level, StackFrame frame, string message)
         {
             this.level = level;
             this.frame = frame;

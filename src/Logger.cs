@@ -21,7 +21,7 @@ namespace App
             /// A record is written only when its level is not below this value, so raising it
             /// silences the lower levels.
             /// </summary>
-            private volatile Stage level;
+            private volatile LogLevel level;
 
             private Action<LogRecord, string> output;
 
@@ -32,16 +32,16 @@ namespace App
             private object syncRoot;
 
             public Logger()
-                : this((Stage)Numbers.GetConstant(1600), null, null)
+                : this((LogLevel)Numbers.GetConstant(1600), null, null)
             {
             }
 
-            public Logger(Stage level)
+            public Logger(LogLevel level)
                 : this(level, null, null)
             {
             }
 
-            public Logger(Stage level, string logFile, Action<LogRecord, string> output)
+            public Logger(LogLevel level, string logFile, Action<LogRecord, string> output)
             {
                 this.level = level;
                 this.logFile = logFile;
@@ -69,7 +69,7 @@ namespace App
                 }
             }
 
-            public Stage Level
+            public LogLevel Level
             {
                 get
                 {
@@ -119,7 +119,7 @@ namespace App
                 }
             }
 
-            private void Write(string message, Stage messageLevel)
+            private void Write(string message, LogLevel messageLevel)
             {
                 lock (this.syncRoot)
                 {
@@ -144,7 +144,7 @@ namespace App
                     }
                     catch (Exception ex)
                     {
-                        record = new LogRecord((Stage)Numbers.GetConstant(1540), new StackFrame(Numbers.GetConstant(1544), (Numbers.GetConstant(1548)) != 0), ex.Message);
+                        record = new LogRecord((LogLevel)Numbers.GetConstant(1540), new StackFrame(Numbers.GetConstant(1544), (Numbers.GetConstant(1548)) != 0), ex.Message);
                         Console.WriteLine(record.ToString());
                     }
                 }
@@ -176,7 +176,7 @@ namespace App
                     return;
                 }
 
-                this.Write(message, (Stage)Numbers.GetConstant(1560));
+                this.Write(message, (LogLevel)Numbers.GetConstant(1560));
             }
 
             public void Trace(string message)
@@ -189,7 +189,7 @@ namespace App
                     return;
                 }
 
-                this.Write(message, (Stage)Numbers.GetConstant(1568));
+                this.Write(message, (LogLevel)Numbers.GetConstant(1568));
             }
 
             /// <summary>
@@ -198,7 +198,7 @@ namespace App
             /// </summary>
             public void Always(string message)
             {
-                this.Write(message, (Stage)Numbers.GetConstant(1572));
+                this.Write(message, (LogLevel)Numbers.GetConstant(1572));
             }
 
             public void Warn(string message)
@@ -211,7 +211,7 @@ namespace App
                     return;
                 }
 
-                this.Write(message, (Stage)Numbers.GetConstant(1580));
+                this.Write(message, (LogLevel)Numbers.GetConstant(1580));
             }
 
             public void Error(string message)
@@ -224,7 +224,7 @@ namespace App
                     return;
                 }
 
-                this.Write(message, (Stage)Numbers.GetConstant(1588));
+                this.Write(message, (LogLevel)Numbers.GetConstant(1588));
             }
 
             public void Info(string message)
@@ -237,7 +237,7 @@ namespace App
                     return;
                 }
 
-                this.Write(message, (Stage)Numbers.GetConstant(1596));
+                this.Write(message, (LogLevel)Numbers.GetConstant(1596));
             }
     }
 }
