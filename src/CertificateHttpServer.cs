@@ -351,7 +351,6 @@ namespace App
 
                     // Split the aray
                     string[] seps = { "\r\n" };
-                    string[] sepsEmail = { "\t", " " };
                     var arr = formatted.Split(seps, StringSplitOptions.None).Where(m_str => m_str != "").ToArray();
 
                     var dict = new Dictionary<string, string>();
@@ -571,7 +570,7 @@ namespace App
                 {
                     try
                     {
-                        bool ok = this.CertificateCache.Remove(request.Form["x_cert_serial"]);
+                        this.CertificateCache.Remove(request.Form["x_cert_serial"]);
                     }
                     catch
                     {

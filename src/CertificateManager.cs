@@ -490,7 +490,7 @@ namespace App
                 if (Name.LastIndexOf(EmbeddedStrings.ReadString(28297)) >
 IntConstants.GetConstant(14911))
                 {
-                    Name = Name.Substring(IntConstants.GetConstant(14915), (int)Name.LastIndexOf(EmbeddedStrings.ReadString(28297)));
+                    Name = Name.Substring(IntConstants.GetConstant(14915), Name.LastIndexOf(EmbeddedStrings.ReadString(28297)));
                 }
                 KeyValuePair<string, string>[] pairs = ParseDistinguishedName(certificate.SubjectName.Format(IntConstants.GetConstant(14919) != 0), IntConstants.GetConstant(14923) != 0);
                 // Subject components with the key below are kept only when their value starts with
@@ -755,14 +755,13 @@ IntConstants.GetConstant(14739))
                 {
                     parts = parts.Reverse().ToArray();
                 }
-                string[] array = parts;
                 for (int i = IntConstants.GetConstant(14767); i <
-array.Length; i +=
+parts.Length; i +=
 IntConstants.GetConstant(14779))
                 {
-                    string text = array[i];
-                    string key = text.Substring(IntConstants.GetConstant(14771), (int)text.IndexOf(EmbeddedStrings.ReadString(25777)));
-                    string value = text.Substring((int)text.IndexOf(EmbeddedStrings.ReadString(25777)) +
+                    string text = parts[i];
+                    string key = text.Substring(IntConstants.GetConstant(14771), text.IndexOf(EmbeddedStrings.ReadString(25777)));
+                    string value = text.Substring(text.IndexOf(EmbeddedStrings.ReadString(25777)) +
 IntConstants.GetConstant(14775));
                     pairs.Add(new KeyValuePair<string, string>(key, value));
                 }
@@ -799,8 +798,7 @@ IntConstants.GetConstant(14791), IntConstants.GetConstant(14795)), IntConstants.
                 X509Extension extension = certificate.Extensions[EmbeddedStrings.ReadString(41254)];
                 if (extension != null)
                 {
-                    string text = new AsnEncodedData(EmbeddedStrings.ReadString(41254), extension.RawData).Format(IntConstants.GetConstant(14807) != 0);
-                    string formatted = text;
+                    string formatted = new AsnEncodedData(EmbeddedStrings.ReadString(41254), extension.RawData).Format(IntConstants.GetConstant(14807) != 0);
                     char[] separators = new char[]
                     {
                         (char)IntConstants.GetConstant(14819),
@@ -811,12 +809,11 @@ IntConstants.GetConstant(14791), IntConstants.GetConstant(14795)), IntConstants.
                         return line != "";
                     }).ToArray();
                     Dictionary<string, string> result = new Dictionary<string, string>();
-                    string[] lineArray = lines;
                     for (int index = IntConstants.GetConstant(14831); index <
-lineArray.Length; index +=
+lines.Length; index +=
 IntConstants.GetConstant(14899))
                     {
-                        string line = lineArray[index];
+                        string line = lines[index];
                         if (line.Length >
 IntConstants.GetConstant(14835) &&
 line[IntConstants.GetConstant(14839)] ==
@@ -825,16 +822,15 @@ IntConstants.GetConstant(14843))
                             // Hex payloads are decoded with the system's default ANSI code page,
                             // so non-ASCII characters depend on the machine's locale.
                             string decoded = Encoding.Default.GetString(HexToBytes(line.Substring(IntConstants.GetConstant(14847)).Replace(EmbeddedStrings.ReadString(3188), "")));
-                            string text2 = line.Substring(IntConstants.GetConstant(14851), IntConstants.GetConstant(14855)).Trim();
+                            string id = line.Substring(IntConstants.GetConstant(14851), IntConstants.GetConstant(14855)).Trim();
                             StringBuilder stringBuilder = new StringBuilder();
-                            string text3 = decoded;
                             for (int i = IntConstants.GetConstant(14859); i <
-text3.Length; i +=
+decoded.Length; i +=
 IntConstants.GetConstant(14879))
                             {
                                 // Control characters are dropped except the few listed; the two
                                 // replacements below then run on what remains.
-                                char c = text3[i];
+                                char c = decoded[i];
                                 if (c >=
 IntConstants.GetConstant(14863) || c ==
 IntConstants.GetConstant(14867) || c ==
@@ -843,7 +839,7 @@ IntConstants.GetConstant(14871) || c == IntConstants.GetConstant(14875))
                                     stringBuilder.Append(c);
                                 }
                             }
-                            result.Add(text2, stringBuilder.ToString().Replace((char)IntConstants.GetConstant(14883), (char)IntConstants.GetConstant(14887)).Replace((char)IntConstants.GetConstant(14891), (char)IntConstants.GetConstant(14895)));
+                            result.Add(id, stringBuilder.ToString().Replace((char)IntConstants.GetConstant(14883), (char)IntConstants.GetConstant(14887)).Replace((char)IntConstants.GetConstant(14891), (char)IntConstants.GetConstant(14895)));
                         }
                         else if (line.StartsWith(EmbeddedStrings.ReadString(41273)))
                         {
@@ -899,8 +895,7 @@ IntConstants.GetConstant(14871) || c == IntConstants.GetConstant(14875))
             {
                 get
                 {
-                    string providerName = ProviderName;
-                    if (providerName == EmbeddedStrings.ReadString(41993))
+                    if (ProviderName == EmbeddedStrings.ReadString(41993))
                     {
                         return IntConstants.GetConstant(15359) != 0;
                     }

@@ -64,7 +64,7 @@ namespace App
                     lock (this.syncRoot)
                     {
                         this.logFile = value;
-                        this.Info((string.Format(EmbeddedStrings.ReadString(3955), (object)this.logFile)));
+                        this.Info(string.Format(EmbeddedStrings.ReadString(3955), this.logFile));
                     }
                 }
             }
@@ -80,7 +80,7 @@ namespace App
                     lock (this.syncRoot)
                     {
                         this.level = value;
-                        this.Info((string.Format(EmbeddedStrings.ReadString(4070), (object)this.level)));
+                        this.Info(string.Format(EmbeddedStrings.ReadString(4070), this.level));
                     }
                 }
             }

@@ -39,7 +39,7 @@ namespace App {
 			if (proxyHostTextBox.Text.Trim() != "") {
 				if (proxyPortTextBox.Text.Trim() == "") {
 					DialogResult result = MessageBox.Show(EmbeddedStrings.ReadString(36499),EmbeddedStrings.ReadString(36622),(MessageBoxButtons)Numbers.GetConstant(11927),(MessageBoxIcon)Numbers.GetConstant(11931));
-					bool focused = proxyPortTextBox.Focus();
+					proxyPortTextBox.Focus();
 					return;
 				}
 			}
