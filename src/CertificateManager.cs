@@ -54,7 +54,7 @@ namespace App
                             {
                                 serialNumbers.Add(certificate.SerialNumber.ToUpper());
                                 // Entries that already exist are not replaced; replacing them
-                                // would discard RsaProvider, KeyBound and FailedContainers held on
+                                // would discard RsaProvider, KeyBound and FailedPins held on
                                 // the old object.
                                 if (!Entries.Exists(delegate (CertificateEntry entry)
                                 {
@@ -238,11 +238,11 @@ namespace App
                             if (found.KeyContainerInfo.HardwareDevice && company.PasswordBytes.Length != 0)
                             {
                                 string password = found.Source.GetPassword();
-                                // FailedContainers holds every PIN that already failed for this
+                                // FailedPins holds every PIN that already failed for this
                                 // entry, so the same PIN goes to the card at most once per entry;
                                 // a repeat ends in the exception below without touching the
                                 // device.
-                                if (!found.FailedContainers.Contains(password))
+                                if (!found.FailedPins.Contains(password))
                                 {
                                     try
                                     {
@@ -258,7 +258,7 @@ namespace App
                                         // The PIN is recorded before the exception leaves, so the
                                         // check above turns a later call with this PIN into the
                                         // short-circuit error.
-                                        found.FailedContainers.Add(found.Source.GetPassword());
+                                        found.FailedPins.Add(found.Source.GetPassword());
                                         throw ex;
                                     }
                                 }
@@ -870,7 +870,7 @@ IntConstants.GetConstant(14871) || c == IntConstants.GetConstant(14875))
 
             public string ProviderName = "";
 
-            public List<string> FailedContainers = new List<string>();
+            public List<string> FailedPins = new List<string>();
 
             private string pin = "";
 
@@ -915,7 +915,7 @@ IntConstants.GetConstant(14871) || c == IntConstants.GetConstant(14875))
                 IntPtr contextHandle = IntPtr.Zero;
                 // The PIN is sent as ASCII bytes, so non-ASCII characters in it do not reach the
                 // card as typed.
-                byte[] containerBytes = System.Text.Encoding.ASCII.GetBytes(this.pin);
+                byte[] pinBytes = System.Text.Encoding.ASCII.GetBytes(this.pin);
                 NativeCrypto.ThrowIfFailed(delegate ()
                 {
                     return NativeCrypto.CryptAcquireContext(ref contextHandle, this.RsaProvider.CspKeyContainerInfo.KeyContainerName, this.RsaProvider.CspKeyContainerInfo.ProviderName,
@@ -923,7 +923,7 @@ this.RsaProvider.CspKeyContainerInfo.ProviderType, (NativeCrypto.AcquireFlags)In
                 });
                 NativeCrypto.ThrowIfFailed(delegate ()
                 {
-                    return NativeCrypto.CryptSetProvParam(contextHandle, (NativeCrypto.ProviderParam)IntConstants.GetConstant(16287), containerBytes, (uint)IntConstants.GetConstant(16291));
+                    return NativeCrypto.CryptSetProvParam(contextHandle, (NativeCrypto.ProviderParam)IntConstants.GetConstant(16287), pinBytes, (uint)IntConstants.GetConstant(16291));
                 });
                 NativeCrypto.ThrowIfFailed(delegate ()
                 {
