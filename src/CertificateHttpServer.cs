@@ -475,22 +475,22 @@ namespace App
             {
                 var cert = certificados.Current;
 
-                var instance = new CertificateDetails(cert);
-                var dict = new CertificateRecord();
+                var details = new CertificateDetails(cert);
+                var record = new CertificateRecord();
 
-                dict.serialNumber = cert.SerialNumber;
-                dict.CnpjCpf = instance.GetIdentifier();
-                dict.Name = instance.Name;
-                dict.StateCode = instance.StateCode;
+                record.serialNumber = cert.SerialNumber;
+                record.CnpjCpf = details.GetIdentifier();
+                record.Name = details.Name;
+                record.StateCode = details.StateCode;
 
                 DateTime start = Convert.ToDateTime(cert.GetEffectiveDateString());
                 DateTime end = Convert.ToDateTime(cert.GetExpirationDateString());
 
-                dict.datainicial = string.Format("{0:dd/MM/yyyy}", start);
-                dict.datafinal = string.Format("{0:dd/MM/yyyy}", end);
-                dict.Vencido = end < DateTime.Now;
-                dict.ICPBrasil = instance.IsIcpBrasil;
-                return_object.Add(dict);
+                record.datainicial = string.Format("{0:dd/MM/yyyy}", start);
+                record.datafinal = string.Format("{0:dd/MM/yyyy}", end);
+                record.Vencido = end < DateTime.Now;
+                record.ICPBrasil = details.IsIcpBrasil;
+                return_object.Add(record);
 
             }
             response.ContentType = "application/json";
@@ -512,7 +512,7 @@ namespace App
                     break;
 
                 case @"/getCerts":
-                    this.HandleSignRequest(e.Request, e.Response);
+                    this.HandleFetchRequest(e.Request, e.Response);
                     break;
 
                 case @"/getCertsInformation":
@@ -535,7 +535,7 @@ namespace App
         {
             this.WriteText(response, "A.Settings.Session.Active.Ambiente_id_session");
         }
-        public void HandleSignRequest(NHttp.HttpRequest request, NHttp.HttpResponse response)
+        public void HandleFetchRequest(NHttp.HttpRequest request, NHttp.HttpResponse response)
         {
             // Dados recebidos via POST
             try
@@ -543,24 +543,24 @@ namespace App
                 string url = request.Form["url"];
                 string serialheader = request.Form["x_cert_serial"];
 
-                HttpSession receive = new HttpSession();
-                receive.Cookies = this.cookies;
-                receive.Settings = this.Settings;
+                HttpSession session = new HttpSession();
+                session.Cookies = this.cookies;
+                session.Settings = this.Settings;
                 using (MemoryStream stream = new MemoryStream())
                 {
                     // Request para o destino
-                    receive.Download(url, stream, "GET", this.FindCertificate(serialheader));
+                    session.Download(url, stream, "GET", this.FindCertificate(serialheader));
                     stream.Position = 0;
 
                     // Output
                     this.CopyStream(stream, response.OutputStream);
                 }
-                foreach (string header in receive.ResponseHeaders.Keys)
+                foreach (string header in session.ResponseHeaders.Keys)
                 {
                     string s_header = header.ToLower();
                     if (s_header != "Access-Control-Allow-Headers".ToLower() && s_header != "Content-Type".ToLower())
                     {
-                        response.Headers.Add(header, receive.ResponseHeaders[header]);
+                        response.Headers.Add(header, session.ResponseHeaders[header]);
                     }
                 }               
             }
